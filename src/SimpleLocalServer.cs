@@ -171,7 +171,7 @@ namespace AldeRex
         public class Basic_Filters
         {
             public string name { get; set; }
-            public List<string> values { get; set; }
+            public List<string> value { get; set; }
         }
         public class Property_Filters
         {
@@ -344,8 +344,9 @@ namespace AldeRex
                         
             try
             { 
-                context.Response.OutputStream.Write(buffer, 0, buffer.Length);
+                // KeepAlive goes before the body: Mono's listener refuses it once headers are sent.
                 context.Response.KeepAlive = false;
+                context.Response.OutputStream.Write(buffer, 0, buffer.Length);
                 context.Response.Close(); }
             catch (Exception exc)
             {

@@ -18,6 +18,7 @@ using System.Windows;
 using System.Windows.Controls;
 using MessageBox = System.Windows.MessageBox;
 using Path = System.IO.Path;
+using static AldeRex.SimpleLocalServer;
 
 namespace AldeRex.Forms
 {
@@ -47,6 +48,7 @@ namespace AldeRex.Forms
 
         private RevitParameterEvent m_revEvent;
         private RevitLoadFamilyEvent m_revLoadFamilyEvent;
+        private SimpleLocalServer m_server;
 
 
         private string m_url;
@@ -96,6 +98,7 @@ namespace AldeRex.Forms
                 m_ifcTypes = Utils.ParseIFCTypes(m_uiapp.Application);
                 m_uiapp.Idling += IdleImport;
                 m_uiapp.ApplicationClosing += ShutdownCEF;
+                m_server.start();
             }
         }
 
@@ -156,7 +159,9 @@ namespace AldeRex.Forms
             options.CamelCaseJavascriptNames = false;
             // The page reaches this object under the JavaScript name "bimPlugin". Its methods are
             // called asynchronously from the page.
-            m_Browser.RegisterAsyncJsObject("bimPlugin", new JavaScriptInterface(this), null);
+            m_server = new SimpleLocalServer(this);
+            m_Browser.RegisterAsyncJsObject("bimPlugin", m_server, options);
+            m_Browser.LoadingStateChanged += WebBrowserOnLoadingStateChanged;
 
             this.BGrid.Children.Add(m_Browser);
         }

@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using Xunit;
+using static AldeRex.SimpleLocalServer;
+
+namespace AldeRex.Tests
+{
+    /// <summary>
+    /// The local server over HTTPS on port 5200, with an app of the test's own in MainPage's place.
+    /// </summary>
+    public class LocalServerTests
+    {
+        private class TestApp : IValdeFenApp
+        {
+            public string query;
+            public string rfa;
+            public List<ProductData> imported;
+            public string getQueryData() { return query; }
+            public void importRfa(string parameter) { rfa = parameter; }
+            public void importJsonProperties(List<ProductData> productData) { imported = productData; }
+            public string getPluginData() { return "{\"source\":{\"Software\":\"Revit\"}}"; }
+        }
+
+        private static readonly TestApp s_app = new TestApp();
+        private static readonly SimpleLocalServer s_server = new SimpleLocalServer(s_app);
+        private static readonly HttpClient s_client;
+
+        static LocalServerTests()
+        {
+            // The server's certificate is self-signed.
+            s_client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => true });
+            s_server.start();
+        }
+
+        private static HttpResponseMessage send(HttpMethod method, string path, string body = null)
+        {
+            HttpRequestMessage request = new HttpRequestMessage(method, "https://localhost:5200/" + path);
+            if (body != null)
+                request.Content = new StringContent(body);
+            return s_client.SendAsync(request).Result;
+        }
+
+        [Fact]
+        public void GetProductAnswersWithTheQuery()
+        {
+            s_app.query = "{\"basic_filters\":[]}";
+            HttpResponseMessage response = send(HttpMethod.Get, "product");
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal(s_app.query, response.Content.ReadAsStringAsync().Result);
+
+            s_app.query = "";
+            Assert.Equal(HttpStatusCode.NoContent, send(HttpMethod.Get, "product").StatusCode);
+            s_app.query = null;
+            Assert.Equal(HttpStatusCode.BadRequest, send(HttpMethod.Get, "product").StatusCode);
+        }
+
+        [Fact]
+        public void PostProductImportsTheProduct()
+        {
+            send(HttpMethod.Post, "product", "{\"Name\":\"Window 1\",\"Uuid\":\"42\"}");
+            Assert.Equal("Window 1", Assert.Single(s_app.imported).Name);
+
+            send(HttpMethod.Post, "product", "no product");
+            Assert.Empty(s_app.imported);
+        }
+
+        [Fact]
+        public void OtherPathsAnswerWithThePluginData()
+        {
+            Assert.Equal(s_app.getPluginData(), send(HttpMethod.Get, "context").Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void ImportSingleProductHandsTheAddressOn()
+        {
+            s_server.importSingleProduct("https://localhost/window.rfa");
+            Assert.Equal("https://localhost/window.rfa", s_app.rfa);
+        }
+    }
+}
