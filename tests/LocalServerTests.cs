@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Xunit;
 using static AldeRex.SimpleLocalServer;
 
@@ -33,42 +34,43 @@ namespace AldeRex.Tests
             s_server.start();
         }
 
-        private static HttpResponseMessage send(HttpMethod method, string path, string body = null)
+        private static Task<HttpResponseMessage> send(HttpMethod method, string path, string body = null)
         {
             HttpRequestMessage request = new HttpRequestMessage(method, "https://localhost:5200/" + path);
             if (body != null)
                 request.Content = new StringContent(body);
-            return s_client.SendAsync(request).Result;
+            return s_client.SendAsync(request);
         }
 
         [Fact]
-        public void GetProductAnswersWithTheQuery()
+        public async Task GetProductAnswersWithTheQuery()
         {
             s_app.query = "{\"basic_filters\":[]}";
-            HttpResponseMessage response = send(HttpMethod.Get, "product");
+            HttpResponseMessage response = await send(HttpMethod.Get, "product");
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            Assert.Equal(s_app.query, response.Content.ReadAsStringAsync().Result);
+            Assert.Equal(s_app.query, await response.Content.ReadAsStringAsync());
 
             s_app.query = "";
-            Assert.Equal(HttpStatusCode.NoContent, send(HttpMethod.Get, "product").StatusCode);
+            Assert.Equal(HttpStatusCode.NoContent, (await send(HttpMethod.Get, "product")).StatusCode);
             s_app.query = null;
-            Assert.Equal(HttpStatusCode.BadRequest, send(HttpMethod.Get, "product").StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await send(HttpMethod.Get, "product")).StatusCode);
         }
 
         [Fact]
-        public void PostProductImportsTheProduct()
+        public async Task PostProductImportsTheProduct()
         {
-            send(HttpMethod.Post, "product", "{\"Name\":\"Window 1\",\"Uuid\":\"42\"}");
+            await send(HttpMethod.Post, "product", "{\"Name\":\"Window 1\",\"Uuid\":\"42\"}");
             Assert.Equal("Window 1", Assert.Single(s_app.imported).Name);
 
-            send(HttpMethod.Post, "product", "no product");
+            await send(HttpMethod.Post, "product", "no product");
             Assert.Empty(s_app.imported);
         }
 
         [Fact]
-        public void OtherPathsAnswerWithThePluginData()
+        public async Task OtherPathsAnswerWithThePluginData()
         {
-            Assert.Equal(s_app.getPluginData(), send(HttpMethod.Get, "context").Content.ReadAsStringAsync().Result);
+            HttpResponseMessage response = await send(HttpMethod.Get, "context");
+            Assert.Equal(s_app.getPluginData(), await response.Content.ReadAsStringAsync());
         }
 
         [Fact]

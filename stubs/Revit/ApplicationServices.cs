@@ -9,7 +9,7 @@ namespace Autodesk.Revit.ApplicationServices
 
     public class Application
     {
-        public string VersionName { get; set; } = "Autodesk Revit";
+        public string VersionName { get; set; }
         public LanguageType Language { get; set; }
         public Creation.Application Create { get; } = new Creation.Application();
         public string SharedParametersFilename { get; set; }
@@ -39,8 +39,7 @@ namespace Autodesk.Revit.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 }
 

@@ -9,9 +9,9 @@ using Autodesk.Revit.UI.Events;
 
 namespace Autodesk.Revit.UI
 {
-    public enum Result { Succeeded, Failed }
-    public enum DockPosition { Top, Bottom, Left, Right }
-    public enum TaskDialogResult { Ok, Cancel, Close }
+    public enum Result { Succeeded }
+    public enum DockPosition { Bottom, Right }
+    public enum TaskDialogResult { Ok, Cancel }
 
     [Flags]
     public enum TaskDialogCommonButtons { None = 0, Ok = 1, Cancel = 8 }
@@ -141,7 +141,7 @@ namespace Autodesk.Revit.UI
 
         public TaskDialogResult Show() { return TaskDialogResult.Ok; }
         public bool WasVerificationChecked() { return false; }
-        public static TaskDialogResult Show(string title, string mainInstruction) { return TaskDialogResult.Close; }
+        public static TaskDialogResult Show(string title, string mainInstruction) { return TaskDialogResult.Ok; }
     }
 }
 
