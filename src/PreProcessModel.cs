@@ -20,7 +20,8 @@ namespace AldeRex
 			myCategories.Insert(cat);
 
 			bool res = false;
-			Transaction t = new Transaction(doc);
+			using (Transaction t = new Transaction(doc))
+			{
 			t.Start("Adding Parameter Bindung for ValdeFen Service");
 			foreach (Definition def in myGroup.Definitions)
 			{
@@ -36,6 +37,7 @@ namespace AldeRex
 				else
 				{
 					res = false;
+					break;
 				}
 			}
 			if (res)
@@ -47,10 +49,11 @@ namespace AldeRex
 			{
 				t.RollBack();
 			}
+			}
 
 
 
-			return Result.Succeeded;
+			return res ? Result.Succeeded : Result.Failed;
 		}
 	}
 }

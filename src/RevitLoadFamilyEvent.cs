@@ -44,6 +44,9 @@ namespace AldeRex
                         foreach (ElementId idInst in uiapp.ActiveUIDocument.Selection.GetElementIds())
 						{
 							FamilyInstance inst = doc.GetElement(idInst) as FamilyInstance;
+							// only family instances take the new type
+							if (inst == null)
+								continue;
 							List<ElementId> allIdFamilyTypes = family.GetFamilySymbolIds().ToList();
 							ft = doc.GetElement(allIdFamilyTypes.ElementAt(0)) as FamilySymbol;
 							FamilySymbol value;
@@ -92,7 +95,8 @@ namespace AldeRex
 				catch (Exception e)
 				{
 					MessageBox.Show(e.Message);
-					t.RollBack();
+					if (!t.HasEnded())
+						t.RollBack();
 					
 				}
 

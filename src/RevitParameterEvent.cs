@@ -53,6 +53,7 @@ namespace AldeRex
                                 else
                                 {
                                     res = false;
+                                    break;
                                 }
                             }
                             if (res)
@@ -67,15 +68,18 @@ namespace AldeRex
                         catch (Exception e)
                         {
                             MessageBox.Show(e.Message);
+                            t.RollBack();
                         }
 
                         string message = m_strGuid;
-                        Transaction t2 = new Transaction(doc);
+                        using (Transaction t2 = new Transaction(doc))
+                        {
                         t2.Start("Adding Project's UUID for ValdeFen");
 
                         Autodesk.Revit.DB.Parameter paramguid = uiapp.ActiveUIDocument.Document.ProjectInformation.GetParameters("PO_UUID").First();
                         paramguid.Set(message);
                         t2.Commit();
+                        }
 
                     }
                     else

@@ -213,6 +213,10 @@ namespace AldeRex
 		private Thread listenThread;
 		private static HttpListener _httpListener = new HttpListener();
 		IValdeFenApp app;
+		/// <summary>
+		/// origin of the catalogue page, the only one whose browser requests are answered
+		/// </summary>
+		public string origin { get; set; } = "";
 		public SimpleLocalServer(IValdeFenApp app)
 		{
 			this.app = app;
@@ -240,7 +244,7 @@ namespace AldeRex
 		private void startlistener(object s)
 		{
 
-			while (true)
+			while (IsRunning)
 				ProcessRequest();
 		}
 
@@ -289,8 +293,18 @@ namespace AldeRex
         private void ListenerCallback(IAsyncResult result)        {
 
             //create the context
-            var context = readAndConfigureContext(result);
-            if (!context.Request.IsLocal)
+            HttpListenerContext context;
+            try
+            {
+                context = readAndConfigureContext(result);
+            }
+            catch (Exception)
+            {
+                //the listener was stopped while it waited for a request
+                return;
+            }
+            string requestOrigin = context.Request.Headers["Origin"];
+            if (!context.Request.IsLocal || (requestOrigin != null && !requestOrigin.Equals(origin)))
             {
                 context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
                 try
@@ -354,7 +368,7 @@ namespace AldeRex
             }
         }
 
-        private static HttpListenerContext readAndConfigureContext(IAsyncResult result)
+        private HttpListenerContext readAndConfigureContext(IAsyncResult result)
         {
             HttpListenerContext context = _httpListener.EndGetContext(result);
             context.Response.StatusCode = (int)HttpStatusCode.OK;
@@ -363,7 +377,7 @@ namespace AldeRex
             context.Response.AddHeader("Access-Control-Allow-Headers", "Content-Type, Accept, X-Requested-With");
             context.Response.AddHeader("Access-Control-Allow-Methods", "GET, POST");
             context.Response.AddHeader("Access-Control-Max-Age", "1728000");
-            context.Response.AppendHeader("Access-Control-Allow-Origin", "*");
+            context.Response.AppendHeader("Access-Control-Allow-Origin", origin);
             return context;
         }
 

@@ -31,14 +31,18 @@ namespace AldeRex.Tests
         {
             // The server's certificate is self-signed.
             s_client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => true });
+            // The origin MainPage takes from the catalogue address in Resources/ValdeFen.cfg.
+            s_server.origin = "http://localhost:8080";
             s_server.start();
         }
 
-        private static Task<HttpResponseMessage> send(HttpMethod method, string path, string body = null)
+        private static Task<HttpResponseMessage> send(HttpMethod method, string path, string body = null, string origin = null)
         {
             HttpRequestMessage request = new HttpRequestMessage(method, "https://localhost:5200/" + path);
             if (body != null)
                 request.Content = new StringContent(body);
+            if (origin != null)
+                request.Headers.Add("Origin", origin);
             return s_client.SendAsync(request);
         }
 
@@ -71,6 +75,22 @@ namespace AldeRex.Tests
         {
             HttpResponseMessage response = await send(HttpMethod.Get, "context");
             Assert.Equal(s_app.getPluginData(), await response.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task OnlyTheCataloguePageIsAnsweredFromABrowser()
+        {
+            s_app.query = "{\"basic_filters\":[]}";
+            s_app.imported = null;
+            HttpResponseMessage response = await send(HttpMethod.Get, "product", null, "https://foreign.example");
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+            Assert.Empty(await response.Content.ReadAsStringAsync());
+            await send(HttpMethod.Post, "product", "{\"Name\":\"Window 1\"}", "https://foreign.example");
+            Assert.Null(s_app.imported);
+
+            response = await send(HttpMethod.Get, "product", null, s_server.origin);
+            Assert.Equal(s_app.query, await response.Content.ReadAsStringAsync());
+            Assert.Equal(new[] { s_server.origin }, response.Headers.GetValues("Access-Control-Allow-Origin"));
         }
 
         [Fact]

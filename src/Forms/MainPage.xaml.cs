@@ -73,6 +73,9 @@ namespace AldeRex.Forms
             // address.
             config.TryGetValue("#url", out m_url);
             m_Browser.Address = m_url;
+            // Browser requests to the local server are answered only for the catalogue's origin.
+            if (Uri.TryCreate(m_url, UriKind.Absolute, out Uri catalogue))
+                m_server.origin = catalogue.GetLeftPart(UriPartial.Authority);
 
         }
 
@@ -283,7 +286,8 @@ namespace AldeRex.Forms
 
                 Data data = new Data();
                 // Only the number of selected elements is sent, not their IDs.
-                data.currentSelection = m_uiapp.ActiveUIDocument.Selection.GetElementIds().Count;
+                // With no document open, nothing is selected.
+                data.currentSelection = m_uiapp.ActiveUIDocument?.Selection.GetElementIds().Count ?? 0;
 
                 content.Data = data;
             }
@@ -307,7 +311,9 @@ namespace AldeRex.Forms
 
         public string getQueryData()
         {
-         
+            // With no document open there is nothing to search for.
+            if (m_uiapp.ActiveUIDocument == null)
+                return "";
 
             Document doc = m_uiapp.ActiveUIDocument.Document;
             ICollection<ElementId> selectedIds = m_uiapp.ActiveUIDocument.Selection.GetElementIds();
@@ -725,9 +731,9 @@ namespace AldeRex.Forms
                 using (Transaction transaction = new Transaction(doc))
 
                 {
-                 
+                        transaction.Start("Load Family");
                         doc.LoadFamily(strPathFamily,new RevitFamilyOptions(), out family);
-                   
+                        transaction.Commit();
                   
                 }
                 

@@ -350,8 +350,10 @@ namespace Autodesk.Revit.DB
     {
         public Transaction(Document document) { }
         public void Start(string name) { }
-        public void Commit() { }
-        public void RollBack() { }
+        private bool m_ended;
+        public void Commit() { m_ended = true; }
+        public void RollBack() { m_ended = true; }
+        public bool HasEnded() { return m_ended; }
         public void Dispose() { }
     }
 }

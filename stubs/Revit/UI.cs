@@ -9,7 +9,7 @@ using Autodesk.Revit.UI.Events;
 
 namespace Autodesk.Revit.UI
 {
-    public enum Result { Succeeded }
+    public enum Result { Succeeded, Failed }
     public enum DockPosition { Bottom, Right }
     public enum TaskDialogResult { Ok, Cancel }
 
