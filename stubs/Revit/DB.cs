@@ -11,8 +11,7 @@ namespace Autodesk.Revit.DB
     public enum BuiltInCategory { OST_Windows, OST_Walls, OST_ProjectInformation }
     public enum StorageType { None, Integer, Double, String }
     public enum ParameterType { Invalid, Text, Integer, YesNo, Number, Length }
-    // Revit names this enum UnitType, which the add-in's SimpleLocalServer uses for a class.
-    public enum UnitTypes { UT_Undefined, UT_Number, UT_Length }
+    public enum UnitType { UT_Undefined, UT_Number, UT_Length }
     public enum FamilySource { Family, Project }
 
     public class ElementId
@@ -57,14 +56,14 @@ namespace Autodesk.Revit.DB
         {
             Name = name;
             ParameterType = parameterType;
-            UnitType = parameterType == ParameterType.Length ? UnitTypes.UT_Length
-                : parameterType == ParameterType.Number || parameterType == ParameterType.Integer ? UnitTypes.UT_Number
-                : UnitTypes.UT_Undefined;
+            UnitType = parameterType == ParameterType.Length ? UnitType.UT_Length
+                : parameterType == ParameterType.Number || parameterType == ParameterType.Integer ? UnitType.UT_Number
+                : UnitType.UT_Undefined;
         }
 
         public string Name { get; }
         public ParameterType ParameterType { get; }
-        public UnitTypes UnitType { get; }
+        public UnitType UnitType { get; }
     }
 
     public class DefinitionGroup
