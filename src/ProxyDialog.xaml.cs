@@ -35,8 +35,8 @@ namespace AldeRex
         public void okButtonClick(object sender, RoutedEventArgs e)
         {
             ProxyDialog.Credentials credentials = new ProxyDialog.Credentials();
-            credentials.UserName = textBox.Text;
-            credentials.Password = textBox1.Password;
+            credentials.UserName = userNameBox.Text;
+            credentials.Password = passwordBox.Password;
 
             // Stored before DialogResult is set, so LoginCredentials is non-null whenever
             // ShowDialog returns true.

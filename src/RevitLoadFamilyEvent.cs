@@ -64,10 +64,10 @@ namespace AldeRex
 						foreach (string keyFamName in dictOfUpdatedElement.Keys)
                         {
                             FilteredElementCollector collector = new FilteredElementCollector(doc, doc.ActiveView.Id);
-							FilteredElementCollector intanceCollector = collector.OfClass(typeof(FamilyInstance));
-							for (int i = 0; i < intanceCollector.GetElementCount(); i++)
+							FilteredElementCollector instanceCollector = collector.OfClass(typeof(FamilyInstance));
+							for (int i = 0; i < instanceCollector.GetElementCount(); i++)
                             {
-                                FamilyInstance inst = intanceCollector.ElementAt(i) as FamilyInstance;
+                                FamilyInstance inst = instanceCollector.ElementAt(i) as FamilyInstance;
                                 FamilySymbol value;
 								dictOfUpdatedElement.TryGetValue(keyFamName, out value);
                                 if (value != null)
@@ -111,9 +111,9 @@ namespace AldeRex
 		private Family LoadFamily(Document doc, string strFamilyName, string strPathFamily)
 		{
 			Family family = null;
-			var gettype = new FilteredElementCollector(doc).OfClass(typeof(Family));
+			var collector = new FilteredElementCollector(doc).OfClass(typeof(Family));
 			
-			if (gettype.ToList().Where(e => e.Name.Equals(strFamilyName)).ToList().Count() ==0)
+			if (collector.ToList().Where(e => e.Name.Equals(strFamilyName)).ToList().Count() ==0)
 			{
                 using (Transaction t = new Transaction(doc))
                 {
@@ -122,7 +122,7 @@ namespace AldeRex
 			}
 			else
 			{
-				family = gettype.ToList().Where(e => e.Name.Equals(strFamilyName)).First() as Family;
+				family = collector.ToList().Where(e => e.Name.Equals(strFamilyName)).First() as Family;
 			}
 			
 			

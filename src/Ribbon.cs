@@ -19,21 +19,21 @@ namespace AldeRex
             {
                 ribbonPanel = application.CreateRibbonPanel("ValdeFen");
             }
-            string thispath2 = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            PushButtonData showDockableWindow =new PushButtonData("Show DockableWindow", "ValdeFen", thispath2, "AldeRex.ShowDockableWindow");
+            string assemblyPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            PushButtonData showDockableWindow =new PushButtonData("Show DockableWindow", "ValdeFen", assemblyPath, "AldeRex.ShowDockableWindow");
             showDockableWindow.LargeImage = GetImage(AldeRex.Properties.Resources.ValdeFen2.GetHbitmap());
             showDockableWindow.Image = GetImage(AldeRex.Properties.Resources.ValdeFenSmall2.GetHbitmap());
             ribbonPanel.AddItem(showDockableWindow);
 
 
             DockablePaneProviderData data = new DockablePaneProviderData();
-            MainPage m_MainPage = new AldeRex.Forms.MainPage();
-            m_MyMainPage = m_MainPage;
-            data.FrameworkElement = m_MainPage as System.Windows.FrameworkElement;
+            MainPage mainPage = new AldeRex.Forms.MainPage();
+            m_MyMainPage = mainPage;
+            data.FrameworkElement = mainPage as System.Windows.FrameworkElement;
             data.InitialState = new DockablePaneState();
             data.InitialState.DockPosition = DockPosition.Bottom;
             DockablePaneId dpid = new DockablePaneId(new Guid("D7C963CE-B7CA-426A-8D51-6E8254D21157"));
-            application.RegisterDockablePane(dpid,"ValdeFen", m_MainPage as IDockablePaneProvider);
+            application.RegisterDockablePane(dpid,"ValdeFen", mainPage as IDockablePaneProvider);
 
             application.ViewActivated += Application_ViewActivated;
             return Result.Succeeded;

@@ -205,7 +205,7 @@ namespace AldeRex
         public interface IValdeFenApp
 		{
             string getQueryData();
-            void importRfa(string parameter);
+            void importRfa(string downloadUrl);
             void importJsonProperties(List<ProductData> productData);
             string getPluginData();
         }

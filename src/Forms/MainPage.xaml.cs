@@ -327,8 +327,8 @@ namespace AldeRex.Forms
                 SearchContext searchContext = new SearchContext();
                 searchContext.context = createContext();
                 ProjectLocation projectLocation = doc.ActiveProjectLocation;
-                string projectPositionLatitude = Convert.ToString(projectLocation.SiteLocation.Longitude);
-                string projectPositionLongitude = Convert.ToString(projectLocation.SiteLocation.Latitude);
+                string projectPositionLongitude = Convert.ToString(projectLocation.SiteLocation.Longitude);
+                string projectPositionLatitude = Convert.ToString(projectLocation.SiteLocation.Latitude);
                 string projectName = projectLocation.SiteLocation.PlaceName;
                 searchContext.context.source.Project = new Project();
                 searchContext.context.source.Project.Id = addProjectUUID();
@@ -477,9 +477,9 @@ namespace AldeRex.Forms
                 foreach (ElementId ElID in selectedIds)
                 {
                     Element element = doc.GetElement(ElID);
-                    if (doc.GetElement(ElID) is FamilyInstance collectorE && !dict.ContainsKey(collectorE.Symbol.FamilyName))
+                    if (doc.GetElement(ElID) is FamilyInstance familyInstance && !dict.ContainsKey(familyInstance.Symbol.FamilyName))
                     {
-                        dict.Add(collectorE.Symbol.FamilyName, collectorE.Symbol);
+                        dict.Add(familyInstance.Symbol.FamilyName, familyInstance.Symbol);
                     }
                     else if (doc.GetElement(ElID) is Wall wall)
                     {
@@ -534,10 +534,10 @@ namespace AldeRex.Forms
         /// </summary>
         private Property_Filters addSingleValue(Parameter p)
         {
-            Property_Filters filtr = new Property_Filters();
-            filtr.name = p.Definition.Name;
-            filtr.unit = new Unit();
-            filtr.unit.Name = p.Definition.UnitType.ToString();
+            Property_Filters filter = new Property_Filters();
+            filter.name = p.Definition.Name;
+            filter.unit = new Unit();
+            filter.unit.Name = p.Definition.UnitType.ToString();
 
 
             string val = p.AsString();
@@ -547,26 +547,26 @@ namespace AldeRex.Forms
                 {
                     double val2 = 0.0;
                     double.TryParse(p.AsValueString(), out val2);
-                    filtr.value = val2;
+                    filter.value = val2;
                 }
                 else if (StorageType.Integer == p.StorageType)
                 {
                     int val2 = 0;
                     int.TryParse(p.AsValueString(), out val2);
-                    filtr.value = val2;
+                    filter.value = val2;
                 }
                 else if (p.AsString() != null && !"".Equals(p.AsString()) && !p.AsString().StartsWith("<"))
                 {
 
-                    filtr.value = p.AsString();
+                    filter.value = p.AsString();
                 }
 
             }
-            if (filtr.value == null)
+            if (filter.value == null)
             {
                 return null;
             }
-            return filtr;
+            return filter;
         }
 
         /// <summary>
@@ -693,24 +693,24 @@ namespace AldeRex.Forms
                 // The import is not run here. The list is kept for the Idling handler, because
                 // opening dialogs and changing the model must happen on the application's idle
                 // callback.
-                bgrwrk = data;
+                m_pendingImport = data;
             }
             else
             {
                 new Thread(() => { MessageBox.Show("Something went wront importing the Data."); }).Start();
             }
         }
-        private List<ProductData> bgrwrk = null;
+        private List<ProductData> m_pendingImport = null;
         /// <summary>
         /// This only navigates the browser to the given address. Any resulting download goes to the
         /// download handler.
         /// </summary>
-        public void importRfa(String parameter)
+        public void importRfa(String downloadUrl)
         {
            
-            if (parameter!=null)
+            if (downloadUrl!=null)
                 {
-                    updateViewport(parameter);
+                    updateViewport(downloadUrl);
                     
                 }
 
@@ -758,7 +758,7 @@ namespace AldeRex.Forms
 
          
             // Most idle ticks have nothing queued and return at once.
-            if (bgrwrk == null)
+            if (m_pendingImport == null)
             {
                 return;
             }
@@ -767,28 +767,28 @@ namespace AldeRex.Forms
             String errorName = null;
             if (errorName != null)
             {
-                bgrwrk = null;
+                m_pendingImport = null;
                 TaskDialog.Show("Error", errorName);
             }else
             {
                 List<ProductData> productList = null;
-                TaskDialog dialog = importer.createDialog(bgrwrk);
+                TaskDialog dialog = importer.createDialog(m_pendingImport);
                 TaskDialogResult result = dialog.Show();
 
                 if (result.Equals(TaskDialogResult.Cancel))
                 {
                     // Clearing the queue on cancel stops the dialog from reappearing on the next
                     // idle tick.
-                    this.bgrwrk = null;
+                    this.m_pendingImport = null;
                     return;
                 }
                 else
                 {
-                    productList=bgrwrk;
+                    productList=m_pendingImport;
                     
                     // The queue is cleared before the import starts, so an idle tick raised during
                     // the import cannot process the same list again.
-                    this.bgrwrk = null;
+                    this.m_pendingImport = null;
                     importer.doit(productList, dialog.WasVerificationChecked(), m_revLoadFamilyEvent,m_loadFamilyEvent);
                 }
             }
