@@ -18,7 +18,6 @@ namespace AldeRex
 		public void Execute(UIApplication uiapp)
 		{
 			UIDocument uidoc = uiapp.ActiveUIDocument;
-			Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
 			if (uidoc == null)
 				return;
 			Document doc = uidoc.Document;
@@ -27,7 +26,6 @@ namespace AldeRex
 				t.Start("LoadFamilyEvent");
 				try
 				{
-					IFamilyLoadOptions familyOpts = new RevitFamilyOptions();
 					FamilySymbol ft = null ;
 					Family family = null;
 
@@ -37,11 +35,9 @@ namespace AldeRex
                     var idsFamily = family.GetFamilySymbolIds().ToList();
                     Dictionary<string, FamilySymbol> dictOfUpdatedElement = new Dictionary<string, FamilySymbol>();
                     // only replace the selection of instance on the current view
-                    if (uiapp.ActiveUIDocument.Selection.GetElementIds().Count > 0)
+                    if (uidoc.Selection.GetElementIds().Count > 0)
 					{
-                        var currentInstCollectorGuid = uiapp.ActiveUIDocument.Selection.GetElementIds().ToList();
-
-                        foreach (ElementId idInst in uiapp.ActiveUIDocument.Selection.GetElementIds())
+                        foreach (ElementId idInst in uidoc.Selection.GetElementIds())
 						{
 							FamilyInstance inst = doc.GetElement(idInst) as FamilyInstance;
 							// only family instances take the new type

@@ -71,13 +71,12 @@ namespace AldeRex
                             t.RollBack();
                         }
 
-                        string message = m_strGuid;
                         using (Transaction t2 = new Transaction(doc))
                         {
                         t2.Start("Adding Project's UUID for ValdeFen");
 
-                        Autodesk.Revit.DB.Parameter paramguid = uiapp.ActiveUIDocument.Document.ProjectInformation.GetParameters("PO_UUID").First();
-                        paramguid.Set(message);
+                        Parameter paramguid = doc.ProjectInformation.GetParameters("PO_UUID").First();
+                        paramguid.Set(m_strGuid);
                         t2.Commit();
                         }
 

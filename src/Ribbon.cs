@@ -1,7 +1,6 @@
 using Autodesk.Revit.UI;
 using AldeRex.Forms;
 using System;
-using AldeRex;
 using System.Windows.Media.Imaging;
 
 namespace AldeRex
@@ -9,7 +8,7 @@ namespace AldeRex
     public class Ribbon : IExternalApplication
     {
         // Define a reference to the MainPage instance
-        public AldeRex.Forms.MainPage m_MyMainPage;
+        public MainPage m_MyMainPage;
 
         public Result OnStartup(UIControlledApplication application)
         {
@@ -27,13 +26,13 @@ namespace AldeRex
 
 
             DockablePaneProviderData data = new DockablePaneProviderData();
-            MainPage mainPage = new AldeRex.Forms.MainPage();
+            MainPage mainPage = new MainPage();
             m_MyMainPage = mainPage;
-            data.FrameworkElement = mainPage as System.Windows.FrameworkElement;
+            data.FrameworkElement = mainPage;
             data.InitialState = new DockablePaneState();
             data.InitialState.DockPosition = DockPosition.Bottom;
             DockablePaneId dpid = new DockablePaneId(new Guid("D7C963CE-B7CA-426A-8D51-6E8254D21157"));
-            application.RegisterDockablePane(dpid,"ValdeFen", mainPage as IDockablePaneProvider);
+            application.RegisterDockablePane(dpid,"ValdeFen", mainPage);
 
             application.ViewActivated += Application_ViewActivated;
             return Result.Succeeded;

@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using AldeRex.PluginStuff;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -145,11 +144,9 @@ namespace AldeRex.Forms
 
         public void initBrowser()
         {
-            BrowserRequestHandler browserRequestHandler = new BrowserRequestHandler();
-    
             m_Browser = new ChromiumWebBrowser();
             
-            m_Browser.RequestHandler = browserRequestHandler;
+            m_Browser.RequestHandler = new BrowserRequestHandler();
             m_Browser.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
             m_Browser.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
             m_Browser.VerticalContentAlignment = System.Windows.VerticalAlignment.Stretch;
@@ -180,10 +177,8 @@ namespace AldeRex.Forms
             minBrowser.Header = "Minimize Window";
             minBrowser.Click += showWindow;
             this.m_Browser.ContextMenu.Items.Add(minBrowser);
-            BrowserMenuHandler browserMenuHandler = new BrowserMenuHandler();
-            m_Browser.MenuHandler = browserMenuHandler;
-            BrowserDownloadHandler browserDownloadHandler = new BrowserDownloadHandler(this);
-            m_Browser.DownloadHandler = browserDownloadHandler;
+            m_Browser.MenuHandler = new BrowserMenuHandler();
+            m_Browser.DownloadHandler = new BrowserDownloadHandler(this);
           
 
         }
@@ -230,7 +225,7 @@ namespace AldeRex.Forms
 
         public void SetupDockablePane(DockablePaneProviderData data)
         {
-            data.FrameworkElement = this as System.Windows.FrameworkElement;
+            data.FrameworkElement = this;
 
             data.InitialState = new DockablePaneState();
             // The pane first appears docked on the right, whatever m_position holds.
@@ -275,9 +270,7 @@ namespace AldeRex.Forms
         {
             Context context = new Context();
             Sourcecontent content = new Sourcecontent();
-            var version = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
-            var version2 = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            content.PluginVersion = version2;
+            content.PluginVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             content.Software = "Revit";
             if (m_uiapp != null)
             {
@@ -301,9 +294,7 @@ namespace AldeRex.Forms
         {
             // Serialised as is, with the context built fresh on each call so it reflects the
             // current selection.
-            var jsonString = JsonConvert.SerializeObject(createContext());
-
-            return jsonString;
+            return JsonConvert.SerializeObject(createContext());
         }
 
         
@@ -477,11 +468,11 @@ namespace AldeRex.Forms
                 foreach (ElementId ElID in selectedIds)
                 {
                     Element element = doc.GetElement(ElID);
-                    if (doc.GetElement(ElID) is FamilyInstance familyInstance && !dict.ContainsKey(familyInstance.Symbol.FamilyName))
+                    if (element is FamilyInstance familyInstance && !dict.ContainsKey(familyInstance.Symbol.FamilyName))
                     {
                         dict.Add(familyInstance.Symbol.FamilyName, familyInstance.Symbol);
                     }
-                    else if (doc.GetElement(ElID) is Wall wall)
+                    else if (element is Wall wall)
                     {
                         WallType wallType = wall.WallType;
                     }
@@ -540,7 +531,6 @@ namespace AldeRex.Forms
             filter.unit.Name = p.Definition.UnitType.ToString();
 
 
-            string val = p.AsString();
             if (p.Definition.ParameterType != ParameterType.Invalid)
             {
                 if (StorageType.Double == p.StorageType)
@@ -647,7 +637,6 @@ namespace AldeRex.Forms
         public string addProjectUUID()
         {
             Document doc = m_uiapp.ActiveUIDocument.Document;
-            Autodesk.Revit.ApplicationServices.Application app = m_uiapp.Application;
             // A new GUID is stored on the event before Raise, so the handler writes that value
             // when it runs. Raise only queues the write. The parameter is therefore not yet set
             // when this method returns the new GUID.
@@ -659,7 +648,7 @@ namespace AldeRex.Forms
             try
             {
             
-                if (m_uiapp.ActiveUIDocument.Document.ProjectInformation.GetParameters("PO_UUID").Count == 0)
+                if (doc.ProjectInformation.GetParameters("PO_UUID").Count == 0)
                 {
                     m_paramEvent.Raise();
 
@@ -667,7 +656,7 @@ namespace AldeRex.Forms
                 else {
                     // An existing project ID is reused, so a project keeps the same ID across
                     // searches.
-                    guidAsString = m_uiapp.ActiveUIDocument.Document.ProjectInformation.GetParameters("PO_UUID").First().AsString();
+                    guidAsString = doc.ProjectInformation.GetParameters("PO_UUID").First().AsString();
                 }
                 // The previous foreground window is captured first, so focus returns to it after
                 // the main application window is briefly activated.
